@@ -1,0 +1,10 @@
+namespace Flex.Apps.Enums
+{
+    enum ImageResource
+    {
+        /// <summary>
+        /// Only the splash image is listed.
+        /// </summary>
+        SplashScreen
+    }
+}
