@@ -3,6 +3,7 @@ using Flex.Apps.Logging;
 using Flex.Apps.Managers;
 using Flex.Apps.Push;
 using Flex.Apps.Shared;
+using Flex.Apps.Shared.Dto;
 
 namespace Flex.Apps
 {
@@ -10,6 +11,19 @@ namespace Flex.Apps
     {
         public App()
         {
+            Localize.SetLocale(Localize.GetCurrentCultureInfo());
+            Log.ZenviriaLogUrl = AppSettings.Get().LogUrl;
+            Log.AppDeviceInfoDto = new AppDeviceInfoDto
+            {
+                AppName = Android.App.Application.Context.GetString(Resource.String.app_name),
+                AppVersion = Package.GetVersionAndBuild(),
+                DevicePlatform = DeviceInfo.Platform.ToString(),
+                DeviceId = Managers.AppSettings.DeviceId,
+                DeviceModel = DeviceInfo.Model,
+                DeviceManufacturer = DeviceInfo.Manufacturer,
+                DeviceName = DeviceInfo.Name,
+                DeviceOSVersion = DeviceInfo.VersionString
+            };
             InitializeComponent();
             // Handlers are attached before the main page is built, so failures during page
             // construction are also logged.

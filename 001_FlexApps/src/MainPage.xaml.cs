@@ -3,11 +3,9 @@ using Flex.Apps.Events.Send;
 using Flex.Apps.Events.System;
 using Flex.Apps.Handlers;
 using Flex.Apps.Enums;
-using Flex.Apps.Extensions;
+using Flex.Apps.Shared.Extensions;
 using Flex.Apps.Logging;
 using Flex.Apps.Managers;
-using Flex.Apps.Managers.Helpers;
-using Flex.Apps.Settings;
 using Flex.Apps.Shared;
 using Flex.Apps.SplashScreen;
 using static Flex.Apps.Logging.Log;
@@ -165,7 +163,7 @@ public partial class MainPage : ContentPage, IDisposable
     private async Task<ShowQRCode> OnShowQRCode(ShowQRCode eventData)
     {
         // With no stored QR code, an alert is shown instead of the full-screen code.
-        if (string.IsNullOrEmpty(AppSettings.QRCode))
+        if (string.IsNullOrEmpty(Managers.AppSettings.QRCode))
             await MainThread.InvokeOnMainThreadAsync(async () => await DisplayAlert(AppResources.QRCodeEmptyTitle, AppResources.QRCodeEmptyDescription, AppResources.QRCodeEmptyOK));
         else
         {
@@ -226,8 +224,8 @@ public partial class MainPage : ContentPage, IDisposable
             // starts a fresh window object.
             if (!_webCompleted)
             {
-                string sessionId = AppSettings.WebViewCurrentSessionId;
-                Browser.EvaluateJavaScriptAsync($"native.sessionId = '{AppSettings.WebViewCurrentSessionId}';");
+                string sessionId = Managers.AppSettings.WebViewCurrentSessionId;
+                Browser.EvaluateJavaScriptAsync($"native.sessionId = '{Managers.AppSettings.WebViewCurrentSessionId}';");
                 GetLocationAndSendToWeb();
             }
 
@@ -307,7 +305,7 @@ public partial class MainPage : ContentPage, IDisposable
     private void DraggableQRCodeVisibleLogic()
     {
         // With no stored QR code, the barcode stays hidden even offline.
-        if (string.IsNullOrEmpty(AppSettings.QRCode))
+        if (string.IsNullOrEmpty(Managers.AppSettings.QRCode))
         {
             DraggableBarcode.IsVisible = false;
             DraggableBarcode.ShouldBeVisibleAfterScaleDown = false;

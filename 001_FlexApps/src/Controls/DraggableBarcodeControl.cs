@@ -29,8 +29,8 @@ namespace Flex.Apps.Controls
 
         private Timer? _timer;
 
-        private double _originalX = AppSettings.QRCodeLocation.X;
-        private double _originalY = AppSettings.QRCodeLocation.Y;
+        private double _originalX = Managers.AppSettings.QRCodeLocation.X;
+        private double _originalY = Managers.AppSettings.QRCodeLocation.Y;
         private double _startX;
         private double _startY;
 
@@ -71,7 +71,7 @@ namespace Flex.Apps.Controls
                 {
                     _instance?.HideQRFullScreen();
                 }
-                AppSettings.QRCode = newVal;
+                Managers.AppSettings.QRCode = newVal;
                 control.UpdateQRView(newVal);
             }
         }
@@ -116,14 +116,14 @@ namespace Flex.Apps.Controls
                 WidthRequest = _originalWidth,
                 HeightRequest = _originalHeight,
                 Format = BarcodeFormat.QrCode,
-                Value = AppSettings.QRCode,
+                Value = Managers.AppSettings.QRCode,
                 BarcodeMargin = 1
             };
 
             TranslationX = _originalX;
             TranslationY = _originalY;
             // Hidden until a code has been stored.
-            IsVisible = AppSettings.QRCode.Length > 0;
+            IsVisible = Managers.AppSettings.QRCode.Length > 0;
 
             _barcodeViewModel = new();
 
@@ -354,7 +354,7 @@ namespace Flex.Apps.Controls
                     {
                         _originalX = TranslationX;
                         _originalY = TranslationY;
-                        AppSettings.QRCodeLocation = new Microsoft.Maui.Graphics.Point(_originalX, _originalY);
+                        Managers.AppSettings.QRCodeLocation = new Microsoft.Maui.Graphics.Point(_originalX, _originalY);
                     }
                     break;
             }

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Flex.Apps.Dto;
 using Flex.Apps.Shared.Json;
 using Flex.Apps.Shared.Managers;
-using Flex.AppBridge.Contract.App;
+using static Flex.AppBridge.Contract.App;
 
 namespace Flex.Apps.DAL
 {
@@ -22,13 +22,13 @@ namespace Flex.Apps.DAL
             // Every value is URL-encoded before being appended, so tokens or text containing '&'
             // or '=' cannot split the query string.
             DeserializeResult<PushRoot> result = Shared.Json.Convert.TryDeserializeObject<PushRoot>(await Network.FetchData(Base.Config.Instance.BaseUrl(Base.Config.API.User_StorePushNotification2, Session)
-                + "Token=" + System.Net.WebUtility.UrlEncode(PushToken)
-                + "&Tag=" + System.Net.WebUtility.UrlEncode(PushTag)
-                + "&DeviceId=" + System.Net.WebUtility.UrlEncode(DeviceId)
-                + "&Title=" + System.Net.WebUtility.UrlEncode(Title)
-                + "&Body=" + System.Net.WebUtility.UrlEncode(Body)
-                + "&TabId=" + System.Net.WebUtility.UrlEncode(TabId)
-                + "&AppIdentifier=" + System.Net.WebUtility.UrlEncode(((int)appIdentifier).ToString())
+                + "Token=" + global::System.Net.WebUtility.UrlEncode(PushToken)
+                + "&Tag=" + global::System.Net.WebUtility.UrlEncode(PushTag)
+                + "&DeviceId=" + global::System.Net.WebUtility.UrlEncode(DeviceId)
+                + "&Title=" + global::System.Net.WebUtility.UrlEncode(Title)
+                + "&Body=" + global::System.Net.WebUtility.UrlEncode(Body)
+                + "&TabId=" + global::System.Net.WebUtility.UrlEncode(TabId)
+                + "&AppIdentifier=" + global::System.Net.WebUtility.UrlEncode(((int)appIdentifier).ToString())
                 + Base.Config.Instance.BaseFormat).ConfigureAwait(false));
             // A response that parses but has no result counts as a failure and is retried like a
             // network error.

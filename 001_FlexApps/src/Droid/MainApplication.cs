@@ -2,13 +2,9 @@ using Android.App;
 using Android.Content.PM;
 using Android.OS;
 using Android.Runtime;
-using Android.Gms.Common;
-using Xamarin.Android.Net;
 using Microsoft.Maui.Controls;
 using Android;
 using Firebase.Messaging;
-using Firebase.Installations;
-using Flex.Apps.Messages;
 using Flex.Apps.Logging;
 
 

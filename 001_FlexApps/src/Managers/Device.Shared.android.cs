@@ -1,4 +1,3 @@
-using Flex.Apps.Constants;
 using Microsoft.Maui.ApplicationModel;
 
 namespace Flex.Apps.Managers

@@ -1,6 +1,6 @@
 using Android.Content;
 using Android.Net;
-using Flex.AppBridge.Contract.App;
+using static Flex.AppBridge.Contract.App;
 
 namespace Flex.Apps.Managers
 {

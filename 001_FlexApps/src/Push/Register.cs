@@ -71,7 +71,7 @@ namespace Flex.Apps.Push
             try
             {
                 string platform = string.Empty;
-                string installationId = AppSettings.UniqueId;
+                string installationId = Managers.AppSettings.UniqueId;
 
                 NotificationPlatform notificationPlatform;
 
@@ -107,7 +107,7 @@ namespace Flex.Apps.Push
                     throw new Exception("Error of empty pushToken or deviceTag calling NotificationHub.");
                 }
 
-                var nh = NotificationHubClient.CreateClientFromConnectionString(NotificationHub.ListenConnectionString, "YOUR_NOTIFICATION_HUB_NAME");
+                var nh = NotificationHubClient.CreateClientFromConnectionString(NotificationHub.ListenConnectionString, NotificationHub.NotificationHubName);
 
                 await nh.CreateOrUpdateInstallationAsync(new Installation()
                 {

@@ -1,7 +1,7 @@
 using System;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using Flex.Apps.Shared.Logging;
+using Flex.Apps.Logging;
 
 namespace Flex.Apps.Shared.Json;
 

@@ -4,7 +4,7 @@ using System.IO;
 using System.Threading.Tasks;
 using System.Threading;
 
-namespace Flex.Apps.Shared.Logging
+namespace Flex.Apps.Logging
 {
     /// <summary>
     /// Log entries are buffered as files in local app data and shipped later, at most

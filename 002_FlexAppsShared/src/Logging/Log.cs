@@ -3,9 +3,10 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using Flex.Apps.Shared.Dto;
 using Flex.Apps.Shared.Json;
+using Json = Flex.Apps.Shared.Json;
 using Flex.Apps.Shared.Managers;
 
-namespace Flex.Apps.Shared.Logging;
+namespace Flex.Apps.Logging;
 
 /// <summary>
 /// Static facade: entries are cached to file first and then sent with app and device details
@@ -14,7 +15,7 @@ namespace Flex.Apps.Shared.Logging;
 public class Log
 {
     #region Private Properties
-    private const string _zenviriaLogUrl = "https://logs.example/api/log";
+    public static string ZenviriaLogUrl { get; set; } = "https://logs.example/api/log";
     #endregion
 
     #region Public Properties
@@ -119,7 +120,7 @@ public class Log
         var postData = new Dictionary<string, string> {
             { "logJsonData", jsonData }
         };
-        return await Network.PostLogData(_zenviriaLogUrl, postData);
+        return await Network.PostLogData(ZenviriaLogUrl, postData);
     }
     #endregion
 }

@@ -3,7 +3,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using System.Collections.Generic;
-using Flex.Apps.Shared.Logging;
+using Flex.Apps.Logging;
 using Flex.Apps.Shared.Json;
 using Flex.Apps.Shared.Extensions;
 

@@ -46,7 +46,9 @@ public class App
         NotIdentified = 0,
         evaskeri = 1,
         nortecgo = 2,
-        vuoronvaraus = 3
+        vuoronvaraus = 3,
+        Android = 4,
+        Windows = 5
     }
 
     /// <summary>

@@ -9,6 +9,7 @@ public enum eSmsChannel : byte
     Saldo = 1,
     Done = 2,
     Code = 3,
+    Default = 4,
 
     BookReminder = 5,
     BookStart = 6,
@@ -17,6 +18,11 @@ public enum eSmsChannel : byte
     OrderRecurring = 9,
     OrderRefund = 10,
     Test = 11,
+    MobileWash = 12,
+    Manufacturing = 13,
+    Domestic = 14,
+    ScannerReminderAction = 15,
+    ScannerFinishAction = 16,
 
     Swift = 33,
     

@@ -29,7 +29,8 @@ namespace Flex.Apps.DAL.Base
             User_Settings3,
             User_Statement3,
             User_StorePushNotification2,
-            System_PNR1
+            System_PNR1,
+            System_Push1
         };
 
         private Config() { }
@@ -55,7 +56,7 @@ namespace Flex.Apps.DAL.Base
 
         public static string BaseDomainName()
         {
-            return "https://backend" + Instance.BaseServerId + ".service.example/";
+            return string.Format(Flex.Apps.AppSettings.Get().BaseDomainName, Instance.BaseServerId);
 
         }
 

@@ -2,6 +2,7 @@ using Android.App;
 using Android.OS;
 using Flex.Apps.Enums;
 using AppState = Flex.Apps.Enums.AppState;
+using Application = Android.App.Application;
 namespace Flex.Apps.Droid.Activities
 {
 	/// <inheritdoc />

@@ -25,7 +25,7 @@ internal class MyFirebaseMessagingService : FirebaseMessagingService
     {
         base.OnNewToken(deviceToken);
 
-        AppSettings.PushToken = deviceToken;
+        Managers.AppSettings.PushToken = deviceToken;
 
         RegisterDeviceForPushAtBackend(deviceToken, true);
     }
@@ -53,16 +53,16 @@ internal class MyFirebaseMessagingService : FirebaseMessagingService
     /// </summary>
     public static async Task<bool> EnsurePushTokenIsRegisteredForDeviceAtBackend()
     {
-        if (AppSettings.PushIsRegisteredForDeviceAtBackend)
+        if (Managers.AppSettings.PushIsRegisteredForDeviceAtBackend)
         {
             return true;
         }
-        else if (AppSettings.PushIsRegisteredForDeviceAtBackend == false && AppSettings.PushToken.Length > 0)
+        else if (Managers.AppSettings.PushIsRegisteredForDeviceAtBackend == false && Managers.AppSettings.PushToken.Length > 0)
         {
-            RegisterDeviceForPushAtBackend(AppSettings.PushToken);
+            RegisterDeviceForPushAtBackend(Managers.AppSettings.PushToken);
         }
 
-        return await Task.FromResult(AppSettings.PushIsRegisteredForDeviceAtBackend);
+        return await Task.FromResult(Managers.AppSettings.PushIsRegisteredForDeviceAtBackend);
     }
 
     /// <summary>
@@ -95,7 +95,7 @@ internal class MyFirebaseMessagingService : FirebaseMessagingService
     /// </summary>
     private async static void RegisterDeviceForPushAtBackend(string pushToken, bool force = false)
     {
-        if (AppSettings.PushIsRegisteredForDeviceAtBackend && force == false)
+        if (Managers.AppSettings.PushIsRegisteredForDeviceAtBackend && force == false)
         {
             //Currently we never register a new token for android as the old still works. But, if we ever start doing that, we would have to respect that and make a new call to the notification hub. UPDATE: This has been implemented in IOS.
             return;

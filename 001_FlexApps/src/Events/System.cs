@@ -1,0 +1,9 @@
+namespace Flex.Apps.Events.System
+{
+    /// <summary>
+    /// The app came back to the foreground.
+    /// </summary>
+    public class AppResume
+    {
+    }
+}

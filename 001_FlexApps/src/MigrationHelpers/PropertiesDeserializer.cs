@@ -1,0 +1,40 @@
+using System.Runtime.Serialization;
+using System.Xml;
+using Flex.Apps.Logging;
+
+namespace Flex.Apps.MigrationHelpers
+{
+    /// <summary>
+    /// Reads the properties the Xamarin.Forms app saved in its data folder (PropertyStore.forms, a
+    /// dictionary written by DataContractSerializer as binary XML). Null when there is none or it
+    /// cannot be read.
+    /// </summary>
+    public class PropertiesDeserializer
+    {
+        private const string _propertyStoreFile = "PropertyStore.forms";
+
+        public Task<IDictionary<string, object>?> DeserializePropertiesAsync()
+        {
+            return Task.Run(() =>
+            {
+                var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), _propertyStoreFile);
+                if (!File.Exists(path))
+                {
+                    return null;
+                }
+                try
+                {
+                    using var stream = File.OpenRead(path);
+                    using var reader = XmlDictionaryReader.CreateBinaryReader(stream, XmlDictionaryReaderQuotas.Max);
+                    var serializer = new DataContractSerializer(typeof(Dictionary<string, object>));
+                    return (IDictionary<string, object>?)serializer.ReadObject(reader);
+                }
+                catch (Exception ex)
+                {
+                    Log.Write(Log.Level.Warning, ex, "Could not read the properties of the old app.");
+                    return null;
+                }
+            });
+        }
+    }
+}

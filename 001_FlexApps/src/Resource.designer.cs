@@ -1,0 +1,6 @@
+using _Microsoft.Android.Resource.Designer;
+
+namespace Flex.Apps {
+    public class Resource : _Microsoft.Android.Resource.Designer.Resource {
+    }
+}

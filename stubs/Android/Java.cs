@@ -1,0 +1,40 @@
+// Stand-in for Mono.Android's Java.* types that the app uses.
+namespace Java.Lang
+{
+	public class Object : IDisposable
+	{
+		public void Dispose() { }
+	}
+}
+
+namespace Java.Util
+{
+	public sealed class Locale : Java.Lang.Object
+	{
+		public static Locale Default => new();
+
+		public override string ToString() => Android.AndroidDevice.Locale;
+	}
+}
+
+namespace Java.Interop
+{
+	public struct JniObjectReference
+	{
+		public IntPtr Handle { get; set; }
+	}
+
+	public class JniPeerMembers
+	{
+		public JniPeerMembers(string jniPeerTypeName, Type managedPeerType) { }
+
+		public JniStaticFields StaticFields { get; } = new();
+
+		public sealed class JniStaticFields
+		{
+			// There is no JVM on the stand-in device, so no Java field can be read.
+			public JniObjectReference GetObjectValue(string encodedMember) =>
+				throw new NotSupportedException("No JNI on the stand-in device: " + encodedMember);
+		}
+	}
+}

@@ -1,0 +1,188 @@
+// Stand-in for what MAUI does on Android (MauiApplication, MauiAppCompatActivity): builds the
+// MauiApp, gives the app a handler with a MauiContext, creates the window and drives its
+// lifecycle from the activity's, realises the views a platform view stands in for, and runs
+// MAUI's dispatcher on the device's main looper.
+using Android;
+using Android.OS;
+using Microsoft.Maui.Dispatching;
+using Microsoft.Maui.Handlers;
+using Microsoft.Maui.Hosting;
+using Microsoft.Maui.Platform;
+
+namespace Microsoft.Maui
+{
+	public abstract class MauiApplication : Android.App.Application
+	{
+		protected MauiApplication(IntPtr handle, Android.Runtime.JniHandleOwnership ownership) : base(handle, ownership) => Current = this;
+
+		public static MauiApplication Current { get; private set; } = null!;
+		public IServiceProvider Services { get; private set; } = null!;
+		public IApplication Application { get; private set; } = null!;
+		internal IMauiContext MauiContext { get; private set; } = null!;
+
+		protected abstract MauiApp CreateMauiApp();
+
+		public override void OnCreate()
+		{
+			DispatcherProvider.SetCurrent(new LooperDispatcher());
+			Controls.DependencyService.Register<Controls.Internals.IFontNamedSizeService, FontNamedSizeService>();
+			Services = CreateMauiApp().Services;
+			MauiContext = new MauiContext(Services);
+			Application = Services.GetRequiredService<IApplication>();
+			var handler = new ApplicationHandler();
+			handler.SetMauiContext(MauiContext);
+			Application.Handler = handler;
+			base.OnCreate();
+		}
+
+		sealed class ApplicationHandler : ElementHandler<IApplication, Android.App.Application>
+		{
+			public ApplicationHandler() : base(new PropertyMapper<IApplication>()) { }
+
+			protected override Android.App.Application CreatePlatformElement() => Current;
+		}
+	}
+
+	public class MauiAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
+	{
+		IWindow? _window;
+
+		protected override void OnCreate(Bundle? savedInstanceState)
+		{
+			base.OnCreate(savedInstanceState);
+			var context = MauiApplication.Current.MauiContext;
+			_window = MauiApplication.Current.Application.CreateWindow(new ActivationState(context));
+			if (_window is Controls.Window window)
+			{
+				Realize(window.Page, context);
+				window.ModalPushed += (_, e) => Realize(e.Modal, context);
+			}
+			_window.Created();
+		}
+
+		protected override void OnResume()
+		{
+			base.OnResume();
+			_window?.Activated();
+		}
+
+		protected override void OnRestart()
+		{
+			base.OnRestart();
+			_window?.Resumed();
+		}
+
+		protected override void OnPause()
+		{
+			_window?.Deactivated();
+			base.OnPause();
+		}
+
+		protected override void OnStop()
+		{
+			_window?.Stopped();
+			base.OnStop();
+		}
+
+		protected override void OnDestroy()
+		{
+			_window?.Destroying();
+			base.OnDestroy();
+		}
+
+		public override void OnBackPressed()
+		{
+			if (_window?.BackButtonClicked() != true)
+			{
+				base.OnBackPressed();
+			}
+		}
+
+		/// <summary>Gives a handler to each view whose platform view is an Android view; the rest have none here.</summary>
+		static void Realize(IVisualTreeElement? page, IMauiContext context)
+		{
+			foreach (var view in page?.GetVisualTreeDescendants().OfType<IView>() ?? [])
+			{
+				var handlerType = context.Handlers.GetHandlerType(view.GetType());
+				for (var type = handlerType; type != null; type = type.BaseType)
+				{
+					if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(ViewHandler<,>) &&
+						typeof(Android.Views.View).IsAssignableFrom(type.GetGenericArguments()[1]))
+					{
+						view.ToHandler(context);
+						break;
+					}
+				}
+			}
+		}
+	}
+
+	/// <summary>Named font sizes in sp, as Android's text appearances give them.</summary>
+	sealed class FontNamedSizeService : Controls.Internals.IFontNamedSizeService
+	{
+		public double GetNamedSize(Controls.NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+		{
+			Controls.NamedSize.Micro => 10,
+			Controls.NamedSize.Small => 14,
+			Controls.NamedSize.Medium => 17,
+			Controls.NamedSize.Large => 22,
+			Controls.NamedSize.Body => 16,
+			Controls.NamedSize.Caption => 12,
+			Controls.NamedSize.Header => 96,
+			Controls.NamedSize.Subtitle => 16,
+			Controls.NamedSize.Title => 24,
+			_ => 14
+		};
+	}
+
+	/// <summary>MAUI's dispatcher on the device's main looper.</summary>
+	sealed class LooperDispatcher : IDispatcher, IDispatcherProvider
+	{
+		public bool IsDispatchRequired => !AndroidDevice.Main.IsCurrent;
+
+		public bool Dispatch(Action action)
+		{
+			AndroidDevice.Main.Post(action);
+			return true;
+		}
+
+		public bool DispatchDelayed(TimeSpan delay, Action action)
+		{
+			AndroidDevice.Main.PostDelayed(delay, action);
+			return true;
+		}
+
+		public IDispatcherTimer CreateTimer() => new LooperTimer();
+
+		public IDispatcher? GetForCurrentThread() => this;
+
+		sealed class LooperTimer : IDispatcherTimer
+		{
+			Timer? _timer;
+
+			public TimeSpan Interval { get; set; }
+			public bool IsRepeating { get; set; } = true;
+			public bool IsRunning => _timer != null;
+			public event EventHandler? Tick;
+
+			public void Start()
+			{
+				Stop();
+				_timer = new Timer(_ => AndroidDevice.Main.Post(() =>
+				{
+					if (!IsRepeating)
+					{
+						Stop();
+					}
+					Tick?.Invoke(this, EventArgs.Empty);
+				}), null, Interval, IsRepeating ? Interval : Timeout.InfiniteTimeSpan);
+			}
+
+			public void Stop()
+			{
+				_timer?.Dispose();
+				_timer = null;
+			}
+		}
+	}
+}

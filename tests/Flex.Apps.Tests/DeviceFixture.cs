@@ -1,0 +1,55 @@
+using Android;
+
+namespace Flex.Apps.Tests;
+
+/// <summary>
+/// The app, launched once on the stand-in device as the device program launches it, with the
+/// backend stand-in on 127.0.0.1 and an old app's properties file in the data folder.
+/// </summary>
+public sealed class DeviceFixture
+{
+    public const string LegacyInstallationId = "legacy-install-id";
+
+    public DeviceFixture()
+    {
+        var data = Path.Combine(Path.GetTempPath(), "flexapps-tests-" + Guid.NewGuid().ToString("N"));
+        Device.Program.Start(data, false, new Dictionary<string, object> { ["Zenviria_UniqueId"] = LegacyInstallationId });
+    }
+}
+
+[CollectionDefinition("device")]
+public class DeviceCollection : ICollectionFixture<DeviceFixture>
+{
+}
+
+[Collection("device")]
+public abstract class DeviceTest
+{
+    protected static int Mark => AndroidDevice.Shown().Length;
+
+    protected static void Do(params string[] events)
+    {
+        foreach (var line in events)
+        {
+            Device.Program.Handle(line);
+        }
+    }
+
+    /// <summary>The first line the device shows after the mark that contains the text, waiting up to 20 s.</summary>
+    protected static string WaitFor(string text, int since = 0)
+    {
+        for (var i = 0; i < 200; i++)
+        {
+            var line = AndroidDevice.Shown().Skip(since).FirstOrDefault(l => l.Contains(text));
+            if (line != null)
+            {
+                return line;
+            }
+            Thread.Sleep(100);
+        }
+        Assert.Fail($"The device did not show '{text}'. It showed:\n" + string.Join("\n", AndroidDevice.Shown().Skip(since)));
+        return "";
+    }
+
+    protected static void OnMain(Action action) => AndroidDevice.Main.Send(action);
+}
