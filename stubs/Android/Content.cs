@@ -112,22 +112,23 @@ namespace Android.Content
 	/// <summary>Kept as Android keeps them: data/shared_prefs/NAME.xml, one typed element a key.</summary>
 	sealed class SharedPreferences : ISharedPreferences, ISharedPreferencesEditor
 	{
-		static readonly object _lock = new();
+		static readonly Dictionary<string, XElement> _maps = new();
 		readonly string _file;
 
 		public SharedPreferences(string name) => _file = Path.Combine(AndroidDevice.DataDir, "shared_prefs", name + ".xml");
 
-		XElement Load() => File.Exists(_file) ? XElement.Load(_file) : new XElement("map");
+		// Callers hold the lock.
+		XElement Map() => _maps.TryGetValue(_file, out var map) ? map : _maps[_file] = File.Exists(_file) ? XElement.Load(_file) : new XElement("map");
 
-		XElement? Find(string key) => Load().Elements().FirstOrDefault(e => e.Attribute("name")?.Value == key);
+		XElement? Find(string key) => Map().Elements().FirstOrDefault(e => e.Attribute("name")?.Value == key);
 
-		public bool Contains(string key) => Find(key) != null;
+		public bool Contains(string key) { lock (_maps) return Find(key) != null; }
 
-		public string? GetString(string key, string? defValue) => Find(key)?.Value ?? defValue;
+		public string? GetString(string key, string? defValue) { lock (_maps) return Find(key)?.Value ?? defValue; }
 
-		public bool GetBoolean(string key, bool defValue) => Find(key)?.Attribute("value") is { } v ? bool.Parse(v.Value) : defValue;
+		public bool GetBoolean(string key, bool defValue) { lock (_maps) return Find(key)?.Attribute("value") is { } v ? bool.Parse(v.Value) : defValue; }
 
-		public long GetLong(string key, long defValue) => Find(key)?.Attribute("value") is { } v ? long.Parse(v.Value) : defValue;
+		public long GetLong(string key, long defValue) { lock (_maps) return Find(key)?.Attribute("value") is { } v ? long.Parse(v.Value) : defValue; }
 
 		public ISharedPreferencesEditor Edit() => this;
 
@@ -139,14 +140,13 @@ namespace Android.Content
 
 		ISharedPreferencesEditor Put(string key, XElement element)
 		{
-			lock (_lock)
+			lock (_maps)
 			{
-				var map = Load();
-				map.Elements().Where(e => e.Attribute("name")?.Value == key).Remove();
+				Find(key)?.Remove();
 				element.SetAttributeValue("name", key);
-				map.Add(element);
+				Map().Add(element);
 				Directory.CreateDirectory(Path.GetDirectoryName(_file)!);
-				map.Save(_file);
+				Map().Save(_file);
 			}
 			return this;
 		}

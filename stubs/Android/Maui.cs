@@ -56,6 +56,8 @@ namespace Microsoft.Maui
 			{
 				Realize(window.Page, context);
 				window.ModalPushed += (_, e) => Realize(e.Modal, context);
+				// The page fills the screen: 412 x 915 dp.
+				((IView?)window.Page)?.Arrange(new Graphics.Rect(0, 0, 412, 915));
 			}
 			_window.Created();
 		}

@@ -24,7 +24,8 @@ public sealed class BackendServer : IDisposable
 	/// <summary>The app version each device last reported.</summary>
 	public readonly ConcurrentDictionary<string, string> Versions = new();
 	public readonly ConcurrentQueue<string> PushRequests = new();
-	public readonly ConcurrentQueue<string> LogEntries = new();
+	/// <summary>The log entries received: level, message and the app and device fields.</summary>
+	public readonly ConcurrentQueue<Dictionary<string, string>> LogEntries = new();
 
 	public event Action<string>? Request;
 
@@ -65,7 +66,7 @@ public sealed class BackendServer : IDisposable
 		var path = request.Url!.AbsolutePath;
 		var query = HttpUtility.ParseQueryString(request.Url.Query);
 		var body = new StreamReader(request.InputStream).ReadToEnd();
-		var shown = path == "/api/log" ? LogLine(body) : body;
+		var shown = path == "/api/log" && Entry(body) is { } entry ? $"{entry.GetValueOrDefault("level")}: {entry.GetValueOrDefault("message")?.Split('\n')[0]}" : body;
 		Request?.Invoke($"backend: {request.HttpMethod} {path} {string.Join(" ", query.AllKeys.Where(k => k is not null and not "App" and not ".json").Select(k => $"{k}={query[k]}"))} {shown}".TrimEnd());
 		var (status, answer) = path switch
 		{
@@ -74,7 +75,7 @@ public sealed class BackendServer : IDisposable
 			"/System/PNR1/" => Store(DeviceTags, query["Tag"], query["Token"]),
 			"/System/App3/" => Store(Versions, query["DeviceId"], query["Version"]),
 			"/System/Push1/" when request.HttpMethod == "POST" => Queue(PushRequests, body),
-			"/api/log" when request.HttpMethod == "POST" => Queue(LogEntries, body),
+			"/api/log" when request.HttpMethod == "POST" => Log(body),
 			_ => (404, "")
 		};
 		var bytes = Encoding.UTF8.GetBytes(answer);
@@ -84,18 +85,27 @@ public sealed class BackendServer : IDisposable
 		context.Response.Close();
 	}
 
-	/// <summary>A log post as "level: message", the message cut at its first line.</summary>
-	static string LogLine(string body)
+	/// <summary>A log post's entry: {"logJsonData": "{...}"}, a JSON object in a JSON string.</summary>
+	static Dictionary<string, string>? Entry(string body)
 	{
 		try
 		{
-			var entry = JsonDocument.Parse(JsonDocument.Parse(body).RootElement.GetProperty("logJsonData").GetString()!).RootElement;
-			return $"{entry.GetProperty("level").GetString()}: {entry.GetProperty("message").GetString()!.Split('\n')[0]}";
+			return JsonSerializer.Deserialize<Dictionary<string, string>>(JsonDocument.Parse(body).RootElement.GetProperty("logJsonData").GetString()!);
 		}
 		catch (Exception)
 		{
-			return body;
+			return null;
 		}
+	}
+
+	(int, string) Log(string body)
+	{
+		if (Entry(body) is not { } entry)
+		{
+			return (400, "");
+		}
+		LogEntries.Enqueue(entry);
+		return Return(Ok);
 	}
 
 	static (int, string) Return(int code) => (200, $"{{\"return\":{code}}}");

@@ -183,7 +183,7 @@ public static class Program
 		pan.SendPanStarted(view, 1);
 		pan.SendPan(view, by[0], by[1], 1);
 		pan.SendPanCompleted(view, 1);
-		AndroidDevice.Show($"screen: {view.GetType().Name} at {view.TranslationX},{view.TranslationY}");
+		AndroidDevice.Show(FormattableString.Invariant($"screen: {view.GetType().Name} at {view.TranslationX}, {view.TranslationY}"));
 	});
 
 	/// <summary>What the current page shows: its texts, buttons and QR codes.</summary>
@@ -197,7 +197,7 @@ public static class Program
 			{
 				case Label { Text.Length: > 0 } label: AndroidDevice.Show($"screen: text '{label.Text}'"); break;
 				case Button button: AndroidDevice.Show($"screen: button '{button.Text}'"); break;
-				case BarcodeGeneratorView { Matrix: { } matrix } code: AndroidDevice.Show($"screen: QR code '{code.Value}' ({matrix.Width}x{matrix.Height})"); break;
+				case BarcodeGeneratorView { Matrix: { } matrix } code: AndroidDevice.Show(FormattableString.Invariant($"screen: QR code '{code.Value}' ({matrix.Width}x{matrix.Height} modules, {code.WidthRequest} wide)")); break;
 				case CameraBarcodeReaderView camera: AndroidDevice.Show($"screen: camera {camera.CameraLocation}, torch {(camera.IsTorchOn ? "on" : "off")}"); break;
 			}
 		}

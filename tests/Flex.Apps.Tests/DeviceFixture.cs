@@ -36,9 +36,9 @@ public abstract class DeviceTest
     }
 
     /// <summary>The first line the device shows after the mark that contains the text, waiting up to 20 s.</summary>
-    protected static string WaitFor(string text, int since = 0)
+    protected static string WaitFor(string text, int since = 0, int seconds = 20)
     {
-        for (var i = 0; i < 200; i++)
+        for (var i = 0; i < seconds * 10; i++)
         {
             var line = AndroidDevice.Shown().Skip(since).FirstOrDefault(l => l.Contains(text));
             if (line != null)
@@ -52,4 +52,30 @@ public abstract class DeviceTest
     }
 
     protected static void OnMain(Action action) => AndroidDevice.Main.Send(action);
+
+    protected static void WaitUntil(Func<bool> condition, int seconds = 20)
+    {
+        for (var i = 0; i < seconds * 10 && !condition(); i++)
+        {
+            Thread.Sleep(100);
+        }
+        Assert.True(condition());
+    }
+
+    protected static Page MainPage => Microsoft.Maui.Controls.Application.Current!.Windows[0].Page!;
+
+    protected static Page? Modal
+    {
+        get
+        {
+            Page? modal = null;
+            OnMain(() => modal = MainPage.Navigation.ModalStack.LastOrDefault());
+            return modal;
+        }
+    }
+
+    /// <summary>Whether the log entry reached the log service, or waits in the app's log cache (10 entries a minute are shipped).</summary>
+    protected static bool Logged(string text) =>
+        Device.Program.Backend.LogEntries.Any(e => e.GetValueOrDefault("message")?.Contains(text) == true) ||
+        Directory.GetFiles(AndroidDevice.DataDir, "*.norteclog").Any(f => { try { return File.ReadAllText(f).Contains(text); } catch (IOException) { return false; } });
 }

@@ -161,7 +161,7 @@ namespace Flex.Apps.Controls
         {
             // Read only once at construction; later changes to IsDraggable add or remove no pan
             // handler.
-            if (_barcodeViewModel.IsDraggable)
+            if ((bool)GetValue(IsDraggableProperty))
             {
                 PanGestureRecognizer panGesture = new PanGestureRecognizer();
                 panGesture.PanUpdated += OnPanUpdated;
