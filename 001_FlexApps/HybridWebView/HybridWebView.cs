@@ -1,6 +1,5 @@
 namespace HybridWebView
 {
-
     /// <summary>
     /// A web view that opens StartPath with CustomUserAgent and raises RawMessageReceived for each
     /// message the page posts to the app.

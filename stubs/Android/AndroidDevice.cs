@@ -23,8 +23,6 @@ public static class AndroidDevice
 	public static bool WiFi { get; private set; } = true;
 	public static (double Latitude, double Longitude)? Location { get; private set; }
 	public static readonly HashSet<string> Granted = new();
-	public static readonly HashSet<string> Refused = new();
-	public static bool UserAllowsPermissions { get; set; } = true;
 	public static event Action? NetworkChanged;
 	public static event Action? LocationChanged;
 
