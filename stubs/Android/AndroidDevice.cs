@@ -23,6 +23,11 @@ public static class AndroidDevice
 	public static bool WiFi { get; private set; } = true;
 	public static (double Latitude, double Longitude)? Location { get; private set; }
 	public static readonly HashSet<string> Granted = new();
+	/// <summary>Permissions refused in their dialog: Android then says a rationale should be shown.</summary>
+	public static readonly HashSet<string> Refused = new();
+	/// <summary>Permissions whose next dialog the user refuses.</summary>
+	static readonly HashSet<string> _refuses = new();
+	static readonly List<TaskCompletionSource<string>> _dialogs = new();
 	public static event Action? NetworkChanged;
 	public static event Action? LocationChanged;
 
@@ -63,6 +68,82 @@ public static class AndroidDevice
 		Directory.CreateDirectory(dataDir);
 		// Environment.SpecialFolder.LocalApplicationData is the app's files folder on Android.
 		Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataDir);
+		foreach (var line in File.Exists(PermissionsFile) ? File.ReadAllLines(PermissionsFile) : [])
+		{
+			(line.StartsWith("granted ") ? Granted : Refused).Add(line.Split(' ')[1]);
+		}
+	}
+
+	// Android keeps the app's permission answers across launches.
+	static string PermissionsFile => Path.Combine(DataDir, "permissions.txt");
+
+	static void SavePermissions() =>
+		File.WriteAllLines(PermissionsFile, Granted.Select(p => "granted " + p).Concat(Refused.Select(p => "refused " + p)));
+
+	/// <summary>The user allows the permission in the phone's settings.</summary>
+	public static void Grant(string permission)
+	{
+		_refuses.Remove(permission);
+		Refused.Remove(permission);
+		Granted.Add(permission);
+		SavePermissions();
+	}
+
+	/// <summary>The user takes the permission back in the phone's settings and refuses its next dialog.</summary>
+	public static void Deny(string permission)
+	{
+		Granted.Remove(permission);
+		_refuses.Add(permission);
+		SavePermissions();
+	}
+
+	/// <summary>The system's permission dialog: the user allows it unless told to refuse it.</summary>
+	public static bool AskPermission(string permission)
+	{
+		var allowed = !_refuses.Remove(permission);
+		Show($"permission: {permission} asked, {(allowed ? "allowed" : "refused")}");
+		if (allowed)
+		{
+			Grant(permission);
+		}
+		else
+		{
+			Refused.Add(permission);
+			SavePermissions();
+		}
+		return allowed;
+	}
+
+	/// <summary>Shows a dialog over the screen; the user's answer to it is the result.</summary>
+	public static Task<string> Ask(string line)
+	{
+		var answer = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+		lock (_dialogs)
+		{
+			_dialogs.Add(answer);
+		}
+		Show(line);
+		return answer.Task;
+	}
+
+	/// <summary>The user answers the dialog on top, once one is open (waiting up to 5 s for it).</summary>
+	public static void Answer(string text)
+	{
+		for (var i = 0; i < 50; i++)
+		{
+			lock (_dialogs)
+			{
+				if (_dialogs.Count > 0)
+				{
+					var top = _dialogs[^1];
+					_dialogs.RemoveAt(_dialogs.Count - 1);
+					top.SetResult(text);
+					return;
+				}
+			}
+			Thread.Sleep(100);
+		}
+		Show("device: no dialog is open");
 	}
 
 	/// <summary>Starts the app as Android does: the [Application] class, then the MainLauncher activity.</summary>

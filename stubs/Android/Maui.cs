@@ -1,9 +1,11 @@
 // Stand-in for what MAUI does on Android (MauiApplication, MauiAppCompatActivity): builds the
 // MauiApp, gives the app a handler with a MauiContext, creates the window and drives its
-// lifecycle from the activity's, realises the views a platform view stands in for, and runs
-// MAUI's dispatcher on the device's main looper.
+// lifecycle from the activity's, realises the views a platform view stands in for, shows the
+// pages' dialogs on the device, and runs MAUI's dispatcher on the device's main looper.
 using Android;
 using Android.OS;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Handlers;
 using Microsoft.Maui.Hosting;
@@ -27,7 +29,7 @@ namespace Microsoft.Maui
 			DispatcherProvider.SetCurrent(new LooperDispatcher());
 			Controls.DependencyService.Register<Controls.Internals.IFontNamedSizeService, FontNamedSizeService>();
 			Services = CreateMauiApp().Services;
-			MauiContext = new MauiContext(Services);
+			MauiContext = new MauiContext(new DeviceServices(Services));
 			Application = Services.GetRequiredService<IApplication>();
 			var handler = new ApplicationHandler();
 			handler.SetMauiContext(MauiContext);
@@ -54,6 +56,11 @@ namespace Microsoft.Maui
 			_window = MauiApplication.Current.Application.CreateWindow(new ActivationState(context));
 			if (_window is Controls.Window window)
 			{
+				// The window and its page get handlers as on Android; MAUI then sends the page's dialogs.
+				window.Handler = new WindowHandler(this);
+				window.Handler.SetMauiContext(context);
+				window.Page!.Handler = new PageHandler();
+				window.Page.Handler.SetMauiContext(context);
 				Realize(window.Page, context);
 				window.ModalPushed += (_, e) => Realize(e.Modal, context);
 				// The page fills the screen: 412 x 915 dp.
@@ -117,6 +124,47 @@ namespace Microsoft.Maui
 				}
 			}
 		}
+	}
+
+	sealed class WindowHandler(Android.App.Activity activity) : ElementHandler<IWindow, Android.App.Activity>(new PropertyMapper<IWindow>())
+	{
+		protected override Android.App.Activity CreatePlatformElement() => activity;
+	}
+
+	sealed class PageHandler() : ViewHandler<IView, Android.Views.View>(new PropertyMapper<IView>())
+	{
+		protected override Android.Views.View CreatePlatformView() => new(Android.App.Application.Context);
+
+		// Android's layout pass: the page measures and arranges its content in its frame.
+		public override void PlatformArrange(Graphics.Rect frame)
+		{
+			var layout = (ICrossPlatformLayout)VirtualView;
+			layout.CrossPlatformMeasure(frame.Width, frame.Height);
+			layout.CrossPlatformArrange(frame);
+		}
+	}
+
+	/// <summary>
+	/// The app's services, and the phone's dialogs under the keys MAUI asks for them by: the device
+	/// shows each alert and prompt, and its user's answer (accept, cancel or a text) closes it.
+	/// </summary>
+	sealed class DeviceServices(IServiceProvider services) : IKeyedServiceProvider
+	{
+		readonly Dictionary<string, object> _dialogs = new()
+		{
+			["Microsoft.Maui.Controls.DisplayAlert"] = new Func<Controls.Page, AlertArguments, Task<bool>>(async (_, alert) =>
+				await AndroidDevice.Ask($"alert: {alert.Title} / {alert.Message} [{string.Join("|", new[] { alert.Accept, alert.Cancel }.OfType<string>())}]") == "accept"),
+			["Microsoft.Maui.Controls.DisplayPrompt"] = new Func<Controls.Page, PromptArguments, Task<string>>(async (_, prompt) =>
+				await AndroidDevice.Ask($"prompt: {prompt.Title} / {prompt.Message} [{prompt.Accept}|{prompt.Cancel}]") is var text && text == "cancel" ? null! : text)
+		};
+
+		public object? GetService(Type serviceType) => services.GetService(serviceType);
+
+		public object? GetKeyedService(Type serviceType, object? serviceKey) =>
+			serviceKey is string key && _dialogs.TryGetValue(key, out var dialog) ? dialog : ((IKeyedServiceProvider)services).GetKeyedService(serviceType, serviceKey);
+
+		public object GetRequiredKeyedService(Type serviceType, object? serviceKey) =>
+			GetKeyedService(serviceType, serviceKey) ?? throw new InvalidOperationException($"No service for {serviceType} '{serviceKey}'.");
 	}
 
 	/// <summary>Named font sizes in sp, as Android's text appearances give them.</summary>

@@ -98,7 +98,10 @@ public static class Program
 				case "drag": Drag(rest.Split(' ').Select(d => double.Parse(d, System.Globalization.CultureInfo.InvariantCulture)).ToArray()); break;
 				case "network": AndroidDevice.SetNetwork(rest.StartsWith("internet"), rest.Contains("wifi")); break;
 				case "location": var at = rest.Split(' '); AndroidDevice.SetLocation(double.Parse(at[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(at[1], System.Globalization.CultureInfo.InvariantCulture)); break;
-				case "grant": _permissions[rest].ToList().ForEach(p => AndroidDevice.Granted.Add(p)); break;
+				case "grant": _permissions[rest].ToList().ForEach(AndroidDevice.Grant); break;
+				case "deny": _permissions[rest].ToList().ForEach(AndroidDevice.Deny); break;
+				case "answer": AndroidDevice.Answer(rest); break;
+				case "touch": Touch(rest); break;
 				case "back": AndroidDevice.Back(); break;
 				case "background": AndroidDevice.Background(); break;
 				case "foreground": AndroidDevice.Foreground(); break;
@@ -167,6 +170,27 @@ public static class Program
 		else
 		{
 			AndroidDevice.Show($"device: no button '{text}' on the screen");
+		}
+	});
+
+	/// <summary>
+	/// The user taps the named view: the tap gestures of the view, or of the first view inside it
+	/// that has one, fire as Android's gesture handler fires them (MAUI keeps SendTapped internal).
+	/// </summary>
+	static void Touch(string name) => AndroidDevice.Main.Send(() =>
+	{
+		var page = CurrentPage();
+		var named = Visible(page).FirstOrDefault(e => e == page.FindByName(name));
+		var view = named == null ? null : Visible(named).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+		if (view == null)
+		{
+			AndroidDevice.Show($"device: nothing named '{name}' to touch on the screen");
+			return;
+		}
+		var sendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
+		foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+		{
+			sendTapped.Invoke(tap, [view, null]);
 		}
 	});
 

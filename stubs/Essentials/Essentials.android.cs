@@ -73,7 +73,7 @@ namespace Microsoft.Maui.ApplicationModel
 		public static Task<PermissionStatus> CheckStatusAsync<T>() where T : BasePlatformPermission, new() =>
 			Task.FromResult(Runtime<T>().All(AndroidDevice.Granted.Contains) ? PermissionStatus.Granted : PermissionStatus.Denied);
 
-		/// <summary>Shows the system's permission dialog for what is not granted yet; the device's user allows it.</summary>
+		/// <summary>Shows the system's permission dialog for what is not granted yet; the device's user answers it.</summary>
 		public static async Task<PermissionStatus> RequestAsync<T>() where T : BasePlatformPermission, new()
 		{
 			if (!MainThread.IsMainThread)
@@ -82,14 +82,13 @@ namespace Microsoft.Maui.ApplicationModel
 			}
 			foreach (var permission in Runtime<T>().Where(p => !AndroidDevice.Granted.Contains(p)))
 			{
-				AndroidDevice.Show($"permission: {permission} asked, allowed");
-				AndroidDevice.Granted.Add(permission);
+				AndroidDevice.AskPermission(permission);
 			}
 			return await CheckStatusAsync<T>();
 		}
 
-		// The device's user has never refused a permission, so Android gives no rationale to show.
-		public static bool ShouldShowRationale<T>() where T : BasePlatformPermission, new() => false;
+		// After the user has refused a permission, Android says a rationale should be shown.
+		public static bool ShouldShowRationale<T>() where T : BasePlatformPermission, new() => Runtime<T>().Any(AndroidDevice.Refused.Contains);
 	}
 
 	internal static class Browser

@@ -51,6 +51,15 @@ public abstract class DeviceTest
         return "";
     }
 
+    /// <summary>Five quick taps on the hidden trigger, then the code typed into the prompt it opens.</summary>
+    protected static void OpenTestPage(string code = "SECRET_CODE_PLACEHOLDER")
+    {
+        var mark = Mark;
+        Do(Enumerable.Repeat("touch SecretFunctionTrigger", 5).ToArray());
+        WaitFor("prompt: Secret Function / Enter secret code: [OK|Cancel]", mark);
+        Do("answer " + code);
+    }
+
     protected static void OnMain(Action action) => AndroidDevice.Main.Send(action);
 
     protected static void WaitUntil(Func<bool> condition, int seconds = 20)

@@ -39,7 +39,11 @@ public class JobTests : DeviceTest
         Do("page {\"type\":\"CurrentUrl\",\"value\":\"" + Portal + "/user/home\"}",
             "page {\"type\":\"OpenPushSettings\"}",
             "page {\"type\":\"Mystery\"}",
-            "page no json");
+            "page no json",
+            "page {\"type\":\"StoreReview\"}");
+        WaitFor("alert: Kan du lide appen? / Giv den gerne en bedømmelse i butikken. [Bedøm|Senere]", mark);
+        Do("answer accept");
+        WaitFor("intent: android.intent.action.VIEW market://details?id=dk.zenviria.elaundry package=com.android.vending", mark);
         Assert.Equal(Portal + "/user/home", Managers.AppSettings.WebViewCurrentUrl);
         WaitFor("intent: android.settings.APP_NOTIFICATION_SETTINGS android.provider.extra.APP_PACKAGE=dk.zenviria.elaundry", mark);
         WaitUntil(() => Logged("Unknown web message ignored: {\"type\":\"Mystery\"}") && Logged("Unknown web message ignored: no json"));
@@ -62,6 +66,13 @@ public class JobTests : DeviceTest
         Do("camera https://qr.zenviria.example/go/7");
         WaitFor("intent: android.intent.action.VIEW https://qr.zenviria.example/go/7?ZenviriaGo?" + Managers.AppSettings.PushTag, mark);
         WaitUntil(() => Modal == null);
+
+        Do("page {\"type\":\"ScanQR\"}");
+        WaitUntil(() => Modal is BarcodeScanner);
+        Do("camera not-ours");
+        WaitFor("alert: Ukendt QR-kode / Denne QR-kode kan ikke bruges i appen. [OK]", mark);
+        Do("answer cancel");
+        WaitUntil(() => Modal == null);
     }
 
     [Fact]
@@ -70,25 +81,35 @@ public class JobTests : DeviceTest
         var mark = Mark;
         Do("page {\"type\":\"QrCode\",\"value\":\"ticket-42\"}");
         WaitUntil(() => Managers.AppSettings.QRCode == "ticket-42");
+        var code = MainPage.FindByName<DraggableBarcodeControl>("DraggableBarcode");
         try
         {
-            Do("network none", "screen");
+            // WiFi without Internet: the backend probe answers, so the code stays tappable.
+            Do("network local wifi");
+            WaitUntil(() => code.IsVisible);
+            Do("screen");
             WaitFor("screen: QR code 'ticket-42' (23x23 modules, 200 wide)", mark);
             Do("drag -300 0");
             Assert.Equal(0, Managers.AppSettings.QRCodeLocation.X);
             Do("drag 300 0");
             Assert.True(Managers.AppSettings.QRCodeLocation.X > 412 / 2);
+            Do("touch DraggableBarcode");
+            WaitUntil(() => code.IsScaledUp);
+            Do("touch DraggableBarcode");
+            WaitUntil(() => !code.IsScaledUp);
         }
         finally
         {
             Do("network internet wifi");
         }
-        var code = MainPage.FindByName<DraggableBarcodeControl>("DraggableBarcode");
-        WaitUntil(() => code.IsNetworkAvailable);
+        WaitUntil(() => !code.IsVisible);
         Do("page {\"type\":\"ShowQRCode\"}");
         WaitUntil(() => code.IsScaledUp);
         Do("page {\"type\":\"QrCode\",\"value\":\"\"}");
         WaitUntil(() => !code.IsScaledUp && Managers.AppSettings.QRCode == "");
+        Do("page {\"type\":\"ShowQRCode\"}");
+        WaitFor("alert: Ingen QR-kode / Der er endnu ingen QR-kode at vise. [OK]", mark);
+        Do("answer cancel");
     }
 
     [Fact]
@@ -160,17 +181,22 @@ public class JobTests : DeviceTest
     }
 
     [Fact]
-    public void J10_Test_page_lists_the_app_and_sends_a_test_push_through_the_backend()
+    public void J10_Secret_taps_and_code_open_the_test_page_which_sends_a_test_push_through_the_backend()
     {
+        OpenTestPage("wrong-code");
+        Thread.Sleep(500);
+        Assert.Null(Modal);
         var mark = Mark;
-        OnMain(() => MainPage.Navigation.PushModalAsync(new TestPage()));
+        OpenTestPage();
         WaitUntil(() => Modal is TestPage);
         Do("screen");
         WaitFor("screen: text '3.217'", mark);
         WaitFor("screen: text 'Release'", mark);
         WaitFor("BaseDomainName: " + Device.Program.Backend.Url, mark);
         Do("button Test Push (Reminder)");
-        WaitUntil(() => Device.Program.Backend.PushRequests.Any(p => p.Contains("\"type\": 15") && p.Contains("Test Push Reminder")));
+        WaitFor("alert: Push Notification / Push notification sent [OK]", mark);
+        Do("answer cancel");
+        Assert.Contains(Device.Program.Backend.PushRequests, p => p.Contains("\"type\": 15") && p.Contains("Test Push Reminder"));
         Do("button Back");
         WaitUntil(() => Modal == null);
     }
@@ -181,18 +207,22 @@ public class JobTests : DeviceTest
         var corrupt = Path.Combine(AndroidDevice.DataDir, "corrupt.norteclog");
         File.WriteAllText(corrupt, "no level line");
         Log.Write(Log.Level.Information, "j11 entry");
-        OnMain(() => MainPage.Navigation.PushModalAsync(new TestPage()));
+        OpenTestPage();
         WaitUntil(() => Modal is TestPage);
         Do("button Test Exception (Task)", "button Back");
         WaitUntil(() => Logged("TaskScheduler_UnobservedTaskException") && Logged("j11 entry"));
 
-        WaitUntil(() => Device.Program.Backend.LogEntries.Any(e => e.GetValueOrDefault("message") == "j11 entry"), 90);
+        // A flush ships what is cached when it starts, 10 a minute; each new entry starts one, as here.
+        for (var until = DateTime.UtcNow.AddMinutes(3); DateTime.UtcNow < until && !(Device.Program.Backend.LogEntries.Any(e => e.GetValueOrDefault("message") == "j11 entry") && !File.Exists(corrupt));)
+        {
+            new FileCache().ProcessLogFilesAsync().Wait();
+        }
         var entry = Device.Program.Backend.LogEntries.First(e => e.GetValueOrDefault("message") == "j11 entry");
         Assert.Equal("information", entry["level"]);
         Assert.Equal("e-vaskeri", entry["appName"]);
         Assert.Equal("Pixel 8", entry["deviceModel"]);
         Assert.Equal(Managers.AppSettings.DeviceId, entry["deviceId"]);
-        WaitUntil(() => !File.Exists(corrupt), 90);
+        Assert.False(File.Exists(corrupt));
     }
 
     [Fact]

@@ -111,6 +111,29 @@ public class RuleTests : DeviceTest
     }
 
     [Fact]
+    public void A_refused_camera_opens_no_scanner_and_the_next_scan_explains_why_it_is_needed()
+    {
+        var mark = Mark;
+        Do("deny camera", "page {\"type\":\"ScanTag\"}");
+        WaitFor("alert: Kameraadgang / Kameraet er slået fra for appen. Vil du åbne indstillingerne for at tillade det? [Indstillinger|Annuller]", mark);
+        Do("answer cancel");
+        WaitFor("permission: android.permission.CAMERA asked, refused", mark);
+        WaitFor("alert: Ingen kameraadgang / Koder kan ikke scannes uden kameraet. [OK]", mark);
+        Do("answer cancel");
+        Assert.Null(Modal);
+
+        mark = Mark;
+        Do("page {\"type\":\"ScanTag\"}", "answer accept");
+        WaitFor("intent: android.settings.APPLICATION_DETAILS_SETTINGS package:dk.zenviria.elaundry", mark);
+        WaitFor("alert: Kameraadgang / Appen skal bruge kameraet for at scanne koder. [OK]", mark);
+        Do("answer cancel");
+        WaitFor("permission: android.permission.CAMERA asked, allowed", mark);
+        WaitUntil(() => Modal is Pages.BarcodeScanner);
+        Do("button X");
+        WaitUntil(() => Modal == null);
+    }
+
+    [Fact]
     public void Notification_channels_are_named_vibrate_and_sound_by_type()
     {
         Assert.Equal("Default", NotificationChannelManager.NotificationChannelName(eSmsChannel.Default));
