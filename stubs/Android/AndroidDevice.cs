@@ -2,6 +2,7 @@
 // tray, network, location and granted permissions, and what the screen shows. There is no Android
 // on this machine; the device program and the tests drive the app through this class.
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.Reflection;
 using Android.App;
 using Android.Content;
@@ -38,6 +39,8 @@ public static class AndroidDevice
 	public static readonly ConcurrentDictionary<int, Notification> Tray = new();
 	public static readonly ConcurrentDictionary<string, NotificationChannel> Channels = new();
 	internal static Service? FirebaseService;
+	static Type? _launcher;
+	static int _systemNotifications;
 
 	static readonly List<string> _shown = new();
 	public static event Action<string>? Shows;
@@ -149,6 +152,8 @@ public static class AndroidDevice
 	/// <summary>Starts the app as Android does: the [Application] class, then the MainLauncher activity.</summary>
 	public static void Launch(Assembly app)
 	{
+		// On Android the runtime's default culture is the phone's locale, on every thread.
+		CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo(Locale.Replace('_', '-'));
 		var types = app.GetTypes();
 		Main.Send(() =>
 		{
@@ -158,15 +163,38 @@ public static class AndroidDevice
 			instance.OnCreate();
 			var firebase = types.First(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains("com.google.firebase.MESSAGING_EVENT")));
 			FirebaseService = (Service)Activator.CreateInstance(firebase, true)!;
-			var launcher = types.First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
-			StartActivity(new Intent(instance, launcher).AddFlags(ActivityFlags.NewTask));
+			_launcher = types.First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+			StartActivity(new Intent(instance, _launcher).AddFlags(ActivityFlags.NewTask));
 		});
 	}
 
 	// Firebase calls the messaging service on a worker thread, as here on the caller's.
 	public static void DeliverToken(string token) => ((Firebase.Messaging.FirebaseMessagingService)FirebaseService!).OnNewToken(token);
 
-	public static void DeliverMessage(Firebase.Messaging.RemoteMessage message) => ((Firebase.Messaging.FirebaseMessagingService)FirebaseService!).OnMessageReceived(message);
+	// While the app is not on the screen, the system shows a message's notification part itself;
+	// its tap starts the launcher activity with the message's data as extras.
+	public static void DeliverMessage(Firebase.Messaging.RemoteMessage message)
+	{
+		if (message.GetNotification() is not { } part || CurrentActivity?.State == Activity.Lifecycle.Resumed)
+		{
+			((Firebase.Messaging.FirebaseMessagingService)FirebaseService!).OnMessageReceived(message);
+			return;
+		}
+		var intent = new Intent(Application.Context, _launcher!);
+		foreach (var pair in message.Data)
+		{
+			intent.PutExtra(pair.Key, pair.Value);
+		}
+		NotificationManager.Instance.CreateNotificationChannel(new NotificationChannel("fcm_fallback_notification_channel", "Miscellaneous", NotificationImportance.Default));
+		NotificationManager.Instance.Notify(Interlocked.Increment(ref _systemNotifications), new Notification
+		{
+			ChannelId = "fcm_fallback_notification_channel",
+			Title = part.Title,
+			Text = part.Body,
+			AutoCancel = true,
+			ContentIntent = PendingIntent.GetActivity(Application.Context, 0, intent, PendingIntentFlags.Immutable)
+		});
+	}
 
 	public static void TapNotification(int id)
 	{

@@ -188,6 +188,11 @@ namespace Android.App
 
 		public void Notify(int id, Notification notification)
 		{
+			if (!AreNotificationsEnabled())
+			{
+				AndroidDevice.Show($"notification: {id} dropped, POST_NOTIFICATIONS not granted");
+				return;
+			}
 			if (notification.ChannelId == null || !AndroidDevice.Channels.ContainsKey(notification.ChannelId))
 			{
 				AndroidDevice.Show($"notification: dropped, no channel {notification.ChannelId}");

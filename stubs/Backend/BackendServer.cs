@@ -43,6 +43,20 @@ public sealed class BackendServer : IDisposable
 
 	public string Url { get; }
 
+	/// <summary>The backend goes away (connections are refused) or comes back at the same address.</summary>
+	public void SetUp(bool up)
+	{
+		if (up && !_listener.IsListening)
+		{
+			_listener.Start();
+			Task.Run(Serve);
+		}
+		else if (!up)
+		{
+			_listener.Stop();
+		}
+	}
+
 	async Task Serve()
 	{
 		while (_listener.IsListening)

@@ -107,6 +107,7 @@ public static class Program
 				case "foreground": AndroidDevice.Foreground(); break;
 				case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture))); break;
 				case "screen": AndroidDevice.Main.Send(Screen); break;
+				case "backend" when rest is "down" or "up": Backend.SetUp(rest == "up"); AndroidDevice.Show("backend: " + rest); break;
 				case "backend": Backend.Stored().ToList().ForEach(AndroidDevice.Show); break;
 				default: AndroidDevice.Show("device: unknown event: " + line); break;
 			}
@@ -149,7 +150,8 @@ public static class Program
 			AndroidDevice.Show("device: no camera view is open");
 			return;
 		}
-		var matrix = new ZXing.BarcodeWriterGeneric { Format = ZXing.BarcodeFormat.QR_CODE, Options = { Width = 300, Height = 300, Margin = 4 } }.Encode(text);
+		var options = new ZXing.QrCode.QrCodeEncodingOptions { Width = 300, Height = 300, Margin = 4, CharacterSet = "UTF-8" };
+		var matrix = new ZXing.BarcodeWriterGeneric { Format = ZXing.BarcodeFormat.QR_CODE, Options = options }.Encode(text);
 		var frame = new byte[matrix.Width * matrix.Height];
 		for (var y = 0; y < matrix.Height; y++)
 		{
@@ -161,7 +163,8 @@ public static class Program
 		camera.OnFrame(frame, matrix.Width, matrix.Height);
 	}
 
-	static void Button(string text) => AndroidDevice.Main.Send(() =>
+	// The click runs on the main looper as a touch does: what its handler throws ends the app.
+	static void Button(string text) => AndroidDevice.Main.Post(() =>
 	{
 		if (Visible(CurrentPage()).OfType<Button>().FirstOrDefault(b => b.Text == text) is IButton button)
 		{

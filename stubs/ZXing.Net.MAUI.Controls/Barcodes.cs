@@ -63,7 +63,18 @@ namespace ZXing.Net.Maui.Controls
 		}
 
 		public BarcodeFormat Format { get; set; } = BarcodeFormat.QrCode;
-		public int BarcodeMargin { get; set; }
+
+		public int BarcodeMargin
+		{
+			get => _barcodeMargin;
+			set
+			{
+				_barcodeMargin = value;
+				Encode();
+			}
+		}
+
+		int _barcodeMargin;
 
 		/// <summary>The code as drawn: one cell a module, margin included; null when there is no value.</summary>
 		public BitMatrix? Matrix { get; private set; }

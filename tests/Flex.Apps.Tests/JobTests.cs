@@ -55,8 +55,8 @@ public class JobTests : DeviceTest
         var mark = Mark;
         Do("grant camera", "page {\"type\":\"ScanTag\"}");
         WaitUntil(() => Modal is BarcodeScanner);
-        Do("camera TAG-1");
-        WaitFor($"web: runs $(window).trigger('Zenviria_barCodeScan', ['{Convert.ToBase64String("TAG-1"u8.ToArray())}']);", mark);
+        Do("camera TAG-æøå");
+        WaitFor($"web: runs $(window).trigger('Zenviria_barCodeScan', ['{Convert.ToBase64String("TAG-æøå"u8.ToArray())}']);", mark);
         WaitUntil(() => Modal == null);
 
         Do("page {\"type\":\"ScanQR\"}");
@@ -125,6 +125,19 @@ public class JobTests : DeviceTest
         Do("screen");
         WaitFor("screen: page MainPage", mark);
         Assert.DoesNotContain(AndroidDevice.Shown().Skip(mark), l => l.Contains("Ingen internetforbindelse"));
+
+        // On WiFi the backend probe decides: without the backend the QR code is not enlarged.
+        var code = MainPage.FindByName<DraggableBarcodeControl>("DraggableBarcode");
+        try
+        {
+            Do("backend down", "network local wifi");
+            WaitUntil(() => !code.IsNetworkAvailable);
+        }
+        finally
+        {
+            Do("backend up", "network internet wifi");
+        }
+        WaitUntil(() => code.IsNetworkAvailable);
     }
 
     [Fact]
@@ -149,7 +162,7 @@ public class JobTests : DeviceTest
     {
         var mark = Mark;
         var id = "j7".GetHashCode();
-        Do("fcm message {\"messageId\":\"j7\",\"data\":{\"tabId\":\"5\",\"type\":\"MobileWash\"},\"notification\":{\"title\":\"Wash done\",\"body\":\"Ready\"}}");
+        Do("grant notifications", "fcm message {\"messageId\":\"j7\",\"data\":{\"tabId\":\"5\",\"type\":\"MobileWash\"},\"notification\":{\"title\":\"Wash done\",\"body\":\"Ready\"}}");
         WaitFor("notification: channel 12 'MobileWash' sound=content://settings/system/notification_sound vibrate=[0,2000]", mark);
         WaitFor($"notification: {id} 'Wash done' 'Ready' on channel 12", mark);
         Do("background", $"tap {id}");
@@ -157,6 +170,13 @@ public class JobTests : DeviceTest
         WaitFor("web: runs window.navigateTo('/user/authenticated/app/tab/5');", mark);
         Assert.False(AndroidDevice.Tray.ContainsKey(id));
         Assert.IsType<Droid.MainActivity>(AndroidDevice.CurrentActivity);
+
+        // In the background the system shows it; its tap hands the data to the app.
+        mark = Mark;
+        Do("background", "fcm message {\"messageId\":\"j7b\",\"data\":{\"TabId\":\"6\",\"JsonPushData\":\"{\\\"wash\\\":1}\"},\"notification\":{\"title\":\"Wash started\",\"body\":\"Go\"}}");
+        Do("tap " + WaitFor("'Wash started' 'Go' on channel fcm_fallback_notification_channel", mark).Split(' ')[1]);
+        WaitFor($"web: runs $(window).trigger('Zenviria_nativePushReceived', ['{Convert.ToBase64String("{\"wash\":1}"u8.ToArray())}']);", mark);
+        WaitFor("web: runs window.navigateTo('/user/authenticated/app/tab/6');", mark);
     }
 
     [Fact]

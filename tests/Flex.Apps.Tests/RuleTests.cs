@@ -144,7 +144,7 @@ public class RuleTests : DeviceTest
         Assert.Equal("content://settings/system/notification_sound", manager.GetSoundUri("Bell.wav")!.ToString());
 
         var mark = Mark;
-        Do("fcm message {\"messageId\":\"untyped\",\"data\":{\"title\":\"Hi\",\"body\":\"There\",\"type\":\"NoSuchType\"}}");
+        Do("grant notifications", "fcm message {\"messageId\":\"untyped\",\"data\":{\"title\":\"Hi\",\"body\":\"There\",\"type\":\"NoSuchType\"}}");
         WaitFor("notification: channel 4 'Default'", mark);
         WaitFor($"notification: {"untyped".GetHashCode()} 'Hi' 'There' on channel 4", mark);
     }
