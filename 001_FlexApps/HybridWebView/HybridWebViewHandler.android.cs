@@ -8,7 +8,7 @@ namespace HybridWebView;
 /// <summary>
 /// Drives the Android web view: loads StartPath with the user agent, keeps CanGoBack current,
 /// raises Navigated when a page has finished, and hands the page's messages to the control
-/// through the "hybridWebViewHost" JavaScript interface.
+/// through the "hybridWebViewHost" JavaScript interface (the page calls hybridWebViewHost.sendMessage(json)).
 /// </summary>
 public class HybridWebViewHandler : ViewHandler<HybridWebView, AWebView>
 {
@@ -62,6 +62,7 @@ public class HybridWebViewHandler : ViewHandler<HybridWebView, AWebView>
     private sealed class Host(HybridWebViewHandler handler) : Java.Lang.Object
     {
         [JavascriptInterface]
+        [Java.Interop.Export("sendMessage")]
         public void SendMessage(string message)
         {
             handler.VirtualView?.OnRawMessageReceived(message);

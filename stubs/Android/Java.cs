@@ -19,6 +19,13 @@ namespace Java.Util
 
 namespace Java.Interop
 {
+	/// <summary>Makes a method visible to Java (and so to a web page's script) under the name.</summary>
+	[AttributeUsage(AttributeTargets.Method)]
+	public sealed class ExportAttribute(string name) : Attribute
+	{
+		public string Name => name;
+	}
+
 	public struct JniObjectReference
 	{
 		public IntPtr Handle { get; set; }

@@ -1,6 +1,6 @@
 // Stand-in for the Android web view: it records the loaded URL, user agent and history, prints
 // each script it evaluates, reports a finished page to its client, and hands what the page posts
-// to the objects added with AddJavascriptInterface. It renders nothing and fetches no page.
+// to the exported methods of the objects added with AddJavascriptInterface. It renders nothing and fetches no page.
 using System.Reflection;
 using Android.Content;
 
@@ -81,16 +81,20 @@ namespace Android.Webkit
 			AndroidDevice.Main.Post(() => resultCallback?.OnReceiveValue(null));
 		}
 
-		/// <summary>The page's script calls the app's JavaScript interfaces with a message.</summary>
-		public void PostFromPage(string message)
+		/// <summary>
+		/// The page's script calls NAME.METHOD(argument) on an object added with AddJavascriptInterface:
+		/// only its [JavascriptInterface] methods exported to Java under that name are there.
+		/// </summary>
+		public void CallFromPage(string interfaceName, string methodName, string argument)
 		{
-			foreach (var target in _interfaces.Values)
+			var method = _interfaces.GetValueOrDefault(interfaceName)?.GetType().GetMethods().FirstOrDefault(m =>
+				m.GetCustomAttribute<JavascriptInterfaceAttribute>() != null && m.GetCustomAttribute<Java.Interop.ExportAttribute>()?.Name == methodName);
+			if (method == null)
 			{
-				foreach (var method in target.GetType().GetMethods().Where(m => m.GetCustomAttribute<JavascriptInterfaceAttribute>() != null))
-				{
-					method.Invoke(target, [message]);
-				}
+				AndroidDevice.Show($"web: TypeError: {interfaceName}.{methodName} is not a function");
+				return;
 			}
+			method.Invoke(_interfaces[interfaceName], [argument]);
 		}
 	}
 }

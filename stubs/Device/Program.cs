@@ -1,6 +1,7 @@
 // The Android device, standing in for a phone: it starts the backend stand-in, points the app's
 // settings at it, keeps the app's data in one folder, installs and launches the app as Android
 // does, then reads device events from standard input, one a line, and prints what it shows.
+using System.IO.IsolatedStorage;
 using System.Runtime.Serialization;
 using System.Text.Json;
 using System.Xml;
@@ -55,13 +56,6 @@ public static class Program
 			Directory.Delete(dataDir, true);
 		}
 		Directory.CreateDirectory(dataDir);
-		if (legacyProperties.Count > 0)
-		{
-			// What the old Xamarin.Forms app left in its data folder.
-			using var file = File.Create(Path.Combine(dataDir, "PropertyStore.forms"));
-			using var writer = XmlDictionaryWriter.CreateBinaryWriter(file);
-			new DataContractSerializer(typeof(Dictionary<string, object>)).WriteObject(writer, new Dictionary<string, object>(legacyProperties));
-		}
 		Backend = new BackendServer();
 		Backend.Request += AndroidDevice.Show;
 		NotificationHubClient.Changed += AndroidDevice.Show;
@@ -69,6 +63,14 @@ public static class Program
 		Environment.SetEnvironmentVariable("FLEXAPPS_LogUrl", Backend.Url + "api/log");
 		AndroidDevice.Show($"device: backend at {Backend.Url}, app data in {dataDir}");
 		AndroidDevice.Install(Path.Combine(AppContext.BaseDirectory, "android"), dataDir);
+		if (legacyProperties.Count > 0)
+		{
+			// What the old Xamarin.Forms app left in its isolated storage.
+			using var store = IsolatedStorageFile.GetUserStoreForApplication();
+			using var file = store.CreateFile("PropertyStore.forms");
+			using var writer = XmlDictionaryWriter.CreateBinaryWriter(file);
+			new DataContractSerializer(typeof(Dictionary<string, object>)).WriteObject(writer, new Dictionary<string, object>(legacyProperties));
+		}
 		AndroidDevice.Launch(typeof(Flex.Apps.App).Assembly);
 		// Events wait until the app's page is up.
 		for (var i = 0; i < 100 && AndroidDevice.WebView == null; i++)
@@ -88,7 +90,7 @@ public static class Program
 			{
 				case null: break;
 				case "quit": return false;
-				case "page": Task.Run(() => AndroidDevice.WebView!.PostFromPage(rest)).Wait(); break;
+				case "page": Task.Run(() => AndroidDevice.WebView!.CallFromPage("hybridWebViewHost", "sendMessage", rest)).Wait(); break;
 				case "link": AndroidDevice.Main.Send(() => AndroidDevice.WebView!.LoadUrl(rest)); break;
 				case "fcm" when rest.StartsWith("token "): AndroidDevice.DeliverToken(rest[6..].Trim()); break;
 				case "fcm" when rest.StartsWith("message "): AndroidDevice.DeliverMessage(Message(rest[8..])); break;

@@ -151,7 +151,10 @@ public class JobTests : DeviceTest
         Assert.Equal(tag, Managers.AppSettings.PushTag);
         Assert.Equal("token-j6", Managers.AppSettings.PushToken);
 
-        Do("page {\"type\":\"RegisterForPush\"}");
+        // As on a new install, notifications are not allowed yet: checking asks for them.
+        AndroidDevice.Granted.Remove(Manifest.Permission.PostNotifications);
+        Do("page {\"type\":\"CheckPushEnabled\"}");
+        WaitFor("permission: android.permission.POST_NOTIFICATIONS asked, allowed", mark);
         WaitUntil(() => Device.Program.Backend.UserRegistrations.TryGetValue(Managers.AppSettings.DeviceId, out var user) && user["Session"] == "session-j6" && user["Token"] == "token-j6");
         WaitUntil(() => Managers.AppSettings.PushIsRegisteredForUserAtZenviriaBackend);
         Assert.True(Managers.AppSettings.NextForceRegisterUserForPush > DateTime.UtcNow.AddDays(13));
@@ -248,6 +251,10 @@ public class JobTests : DeviceTest
     [Fact]
     public void J12_Values_of_the_old_app_are_moved_into_preferences()
     {
+        using (var store = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication())
+        {
+            Assert.True(store.FileExists("PropertyStore.forms"));
+        }
         Assert.Equal(DeviceFixture.LegacyInstallationId, Managers.AppSettings.UniqueId);
         var preferences = Directory.GetFiles(Path.Combine(AndroidDevice.DataDir, "shared_prefs")).Single();
         Assert.Contains($"<string name=\"Zenviria_UniqueId\">{DeviceFixture.LegacyInstallationId}</string>", File.ReadAllText(preferences));

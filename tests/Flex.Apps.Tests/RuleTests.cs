@@ -95,9 +95,19 @@ public class RuleTests : DeviceTest
             Assert.False(Managers.AppSettings.PushIsRegisteredForDeviceAtBackend);
 
             Assert.Null(await DAL.System.RegisterPushTagForDevice("", "no-token"));
+
+            // The backend unreachable for the device's tag: the hub installation goes, and both flags.
+            Managers.AppSettings.PushIsRegisteredForDeviceAtBackend = Managers.AppSettings.PushIsRegisteredForUserAtZenviriaBackend = true;
+            var mark = Mark;
+            Do("backend down");
+            Assert.False(await Push.Register.RegisterDeviceWithNotificationHub("token-unsent"));
+            WaitFor("deleted", mark);
+            Assert.False(Managers.AppSettings.PushIsRegisteredForDeviceAtBackend);
+            Assert.False(Managers.AppSettings.PushIsRegisteredForUserAtZenviriaBackend);
         }
         finally
         {
+            Do("backend up");
             (Managers.AppSettings.PushIsRegisteredForDeviceAtBackend, Managers.AppSettings.PushIsRegisteredForUserAtZenviriaBackend, Managers.AppSettings.WebViewCurrentSessionId) = (device, user, session);
         }
     }

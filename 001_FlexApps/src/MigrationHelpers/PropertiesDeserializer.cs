@@ -1,3 +1,4 @@
+using System.IO.IsolatedStorage;
 using System.Runtime.Serialization;
 using System.Xml;
 using Flex.Apps.Logging;
@@ -5,8 +6,8 @@ using Flex.Apps.Logging;
 namespace Flex.Apps.MigrationHelpers
 {
     /// <summary>
-    /// Reads the properties the Xamarin.Forms app saved in its data folder (PropertyStore.forms, a
-    /// dictionary written by DataContractSerializer as binary XML). Null when there is none or it
+    /// Reads the properties the Xamarin.Forms app saved in its isolated storage (PropertyStore.forms,
+    /// a dictionary written by DataContractSerializer as binary XML). Null when there is none or it
     /// cannot be read.
     /// </summary>
     public class PropertiesDeserializer
@@ -17,14 +18,14 @@ namespace Flex.Apps.MigrationHelpers
         {
             return Task.Run(() =>
             {
-                var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), _propertyStoreFile);
-                if (!File.Exists(path))
+                using var store = IsolatedStorageFile.GetUserStoreForApplication();
+                if (!store.FileExists(_propertyStoreFile))
                 {
                     return null;
                 }
                 try
                 {
-                    using var stream = File.OpenRead(path);
+                    using var stream = store.OpenFile(_propertyStoreFile, FileMode.Open, FileAccess.Read);
                     using var reader = XmlDictionaryReader.CreateBinaryReader(stream, XmlDictionaryReaderQuotas.Max);
                     var serializer = new DataContractSerializer(typeof(Dictionary<string, object>));
                     return (IDictionary<string, object>?)serializer.ReadObject(reader);

@@ -126,6 +126,8 @@ namespace Flex.Apps.Push
                 if (await DAL.System.RegisterPushTagForDevice(pushToken, deviceTag) == null)
                 {
                     await nh.DeleteInstallationAsync(installationIdToRegister);
+                    Managers.AppSettings.PushIsRegisteredForDeviceAtBackend = false;
+                    Managers.AppSettings.PushIsRegisteredForUserAtZenviriaBackend = false;
 
                     return false;
                 }

@@ -15,7 +15,7 @@ namespace Flex.Apps.ViewModels
 
         public bool IsDraggable { get; set; }
 
-        private string _qrCodeValue = string.Empty;
+        private string _qrCodeValue = Managers.AppSettings.QRCode;
 
         public string QRCodeValue
         {

@@ -39,7 +39,7 @@ internal class MyFirebaseMessagingService : FirebaseMessagingService
         {
             if (await Permissions.CheckStatusAsync<PostNotificationsPermission>() != PermissionStatus.Granted)
             {
-                return await Permissions.RequestAsync<PostNotificationsPermission>() == PermissionStatus.Granted;
+                return await MainThread.InvokeOnMainThreadAsync(Permissions.RequestAsync<PostNotificationsPermission>) == PermissionStatus.Granted;
             }
 
             return true;
