@@ -8,7 +8,8 @@ namespace HybridWebView;
 /// <summary>
 /// Drives the Android web view: loads StartPath with the user agent, keeps CanGoBack current,
 /// raises Navigated when a page has finished, and hands the page's messages to the control
-/// through the "hybridWebViewHost" JavaScript interface (the page calls hybridWebViewHost.sendMessage(json)).
+/// through the "hybridWebViewHost" JavaScript interface (the page calls
+/// hybridWebViewHost.sendMessage(json)).
 /// </summary>
 public class HybridWebViewHandler : ViewHandler<HybridWebView, AWebView>
 {

@@ -1,6 +1,7 @@
 // Stand-in for the Android web view: it records the loaded URL, user agent and history, prints
 // each script it evaluates, reports a finished page to its client, and hands what the page posts
-// to the exported methods of the objects added with AddJavascriptInterface. It renders nothing and fetches no page.
+// to the exported methods of the objects added with AddJavascriptInterface. It renders nothing
+// and fetches no page.
 using System.Reflection;
 using Android.Content;
 

@@ -185,8 +185,9 @@ public static class Program
 	static void Touch(string name) => AndroidDevice.Main.Send(() =>
 	{
 		var page = CurrentPage();
-		var named = Visible(page).FirstOrDefault(e => e == page.FindByName(name));
-		var view = named == null ? null : Visible(named).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+		var view = page.FindByName(name) is Element named && Visible(page).Contains(named)
+			? Visible(named).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+			: null;
 		if (view == null)
 		{
 			AndroidDevice.Show($"device: nothing named '{name}' to touch on the screen");
