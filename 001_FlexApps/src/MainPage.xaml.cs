@@ -266,9 +266,9 @@ public partial class MainPage : ContentPage, IDisposable
     /// async void, so callers cannot await it. With Internet it reloads the browser and hides the
     /// offline notice.
     /// </summary>
-    private async void NetworkCheck()
+    private async void NetworkCheck(Microsoft.Maui.Networking.NetworkAccess? networkAccess = null)
     {
-	    if (Microsoft.Maui.Networking.Connectivity.NetworkAccess == Microsoft.Maui.Networking.NetworkAccess.Internet)
+	    if ((networkAccess ?? Microsoft.Maui.Networking.Connectivity.NetworkAccess) == Microsoft.Maui.Networking.NetworkAccess.Internet)
         {
             await MainThread.InvokeOnMainThreadAsync(() =>
             {
@@ -329,10 +329,9 @@ public partial class MainPage : ContentPage, IDisposable
                 accesType = Microsoft.Maui.Networking.NetworkAccess.Internet;
         }
 
-        // NetworkCheck reads NetworkAccess again instead of using accesType, so the probe only
-        // decides whether it is called.
+        // NetworkCheck is handed accesType, so a successful probe counts there too.
         if(accesType == Microsoft.Maui.Networking.NetworkAccess.Internet)
-            NetworkCheck();
+            NetworkCheck(accesType);
         else
         {
             InfoNoConnection.IsVisible = true;
@@ -418,9 +417,11 @@ public partial class MainPage : ContentPage, IDisposable
                 EventHub.Unsubscribe<Flex.Apps.Events.Send.Navigate>(OnNavigateEventReceived);
                 EventHub.Unsubscribe<PushReceived>(OnPushReceived);
                 EventHub.Unsubscribe<AppResume>(OnAppResume);
+                EventHub.Unsubscribe<ShowQRCode>(OnShowQRCode);
 
                 Microsoft.Maui.Networking.Connectivity.ConnectivityChanged -= ConnectivityChangedAsync;
                 Browser.RawMessageReceived -= WebMessagesReceive.Browser_RawMessageReceived;
+                Browser.Navigated -= OnBrowserNavigated;
                 SecretFunctionTrigger.SecretCodeMatched -= SecretFunctionTrigger_SecretCodeMatched;
             }
 

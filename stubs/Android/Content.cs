@@ -219,8 +219,9 @@ namespace Android.Content.Res
 			typeof(_Microsoft.Android.Resource.Designer.Resource).GetNestedTypes()
 				.SelectMany(t => t.GetFields().Select(f => (t.Name.ToLowerInvariant(), f)));
 
+		/// <summary>As on Android, a null name throws (Java's NullPointerException).</summary>
 		public int GetIdentifier(string? name, string? defType, string? defPackage) =>
-			Ids().Where(i => i.Type == defType && i.Field.Name == name).Select(i => (int)i.Field.GetRawConstantValue()!).FirstOrDefault();
+			name == null ? throw new NullReferenceException("name is null") : Ids().Where(i => i.Type == defType && i.Field.Name == name).Select(i => (int)i.Field.GetRawConstantValue()!).FirstOrDefault();
 
 		internal static string NameOf(int id) => Ids().First(i => (int)i.Field.GetRawConstantValue()! == id).Field.Name;
 

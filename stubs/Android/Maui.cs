@@ -122,6 +122,12 @@ namespace Microsoft.Maui
 						break;
 					}
 				}
+				if (view.Handler == null && view is not Controls.Page)
+				{
+					var handler = new DeviceViewHandler();
+					handler.SetMauiContext(context);
+					view.Handler = handler;
+				}
 			}
 		}
 	}
@@ -142,6 +148,26 @@ namespace Microsoft.Maui
 			layout.CrossPlatformMeasure(frame.Width, frame.Height);
 			layout.CrossPlatformArrange(frame);
 		}
+	}
+
+	/// <summary>
+	/// Any other view's Android view: a plain view is as big as it asks to be (its width and
+	/// height requests), a layout measures and arranges its children.
+	/// </summary>
+	sealed class DeviceViewHandler() : ViewHandler<IView, Android.Views.View>(new PropertyMapper<IView>(), new CommandMapper<IView, DeviceViewHandler>(ViewCommandMapper)
+	{
+		// Its size or visibility changed: Android lays the screen out again before the next frame.
+		[nameof(IView.InvalidateMeasure)] = (_, view, _) => AndroidDevice.Main.Post(() =>
+			((view as Controls.VisualElement)?.Window?.Page as IView)?.Arrange(new Graphics.Rect(0, 0, 412, 915)))
+	})
+	{
+		protected override Android.Views.View CreatePlatformView() => new(Android.App.Application.Context);
+
+		public override Graphics.Size GetDesiredSize(double widthConstraint, double heightConstraint) =>
+			VirtualView is ICrossPlatformLayout layout ? layout.CrossPlatformMeasure(widthConstraint, heightConstraint) : Graphics.Size.Zero;
+
+		public override void PlatformArrange(Graphics.Rect frame) =>
+			(VirtualView as ICrossPlatformLayout)?.CrossPlatformArrange(new Graphics.Rect(Graphics.Point.Zero, frame.Size));
 	}
 
 	/// <summary>

@@ -67,12 +67,16 @@ public class JobTests : DeviceTest
         WaitFor("intent: android.intent.action.VIEW https://qr.zenviria.example/go/7?ZenviriaGo?" + Managers.AppSettings.PushTag, mark);
         WaitUntil(() => Modal == null);
 
-        Do("page {\"type\":\"ScanQR\"}");
-        WaitUntil(() => Modal is BarcodeScanner);
-        Do("camera not-ours");
-        WaitFor("alert: Ukendt QR-kode / Denne QR-kode kan ikke bruges i appen. [OK]", mark);
-        Do("answer cancel");
-        WaitUntil(() => Modal == null);
+        foreach (var other in new[] { "not-ours", "https://elsewhere.example/?to=https://qr.zenviria.example/go/7" })
+        {
+            mark = Mark;
+            Do("page {\"type\":\"ScanQR\"}");
+            WaitUntil(() => Modal is BarcodeScanner);
+            Do("camera " + other);
+            WaitFor("alert: Ukendt QR-kode / Denne QR-kode kan ikke bruges i appen. [OK]", mark);
+            Do("answer cancel");
+            WaitUntil(() => Modal == null);
+        }
     }
 
     [Fact]
@@ -84,25 +88,24 @@ public class JobTests : DeviceTest
         var code = MainPage.FindByName<DraggableBarcodeControl>("DraggableBarcode");
         try
         {
-            // WiFi without Internet: the backend probe answers, so the code stays tappable.
-            Do("network local wifi");
-            WaitUntil(() => code.IsVisible);
+            Do("network none");
+            WaitUntil(() => code.IsVisible && code.Width > 0);
             Do("screen");
             WaitFor("screen: QR code 'ticket-42' (23x23 modules, 200 wide)", mark);
             Do("drag -300 0");
             Assert.Equal(0, Managers.AppSettings.QRCodeLocation.X);
             Do("drag 300 0");
-            Assert.True(Managers.AppSettings.QRCodeLocation.X > 412 / 2);
-            Do("touch DraggableBarcode");
-            WaitUntil(() => code.IsScaledUp);
-            Do("touch DraggableBarcode");
-            WaitUntil(() => !code.IsScaledUp);
+            Assert.Equal(412 - code.Width, Managers.AppSettings.QRCodeLocation.X);
         }
         finally
         {
             Do("network internet wifi");
         }
         WaitUntil(() => !code.IsVisible);
+        Do("page {\"type\":\"ShowQRCode\"}");
+        WaitUntil(() => code.IsScaledUp);
+        Do("touch DraggableBarcode");
+        WaitUntil(() => !code.IsScaledUp);
         Do("page {\"type\":\"ShowQRCode\"}");
         WaitUntil(() => code.IsScaledUp);
         Do("page {\"type\":\"QrCode\",\"value\":\"\"}");
@@ -126,18 +129,24 @@ public class JobTests : DeviceTest
         WaitFor("screen: page MainPage", mark);
         Assert.DoesNotContain(AndroidDevice.Shown().Skip(mark), l => l.Contains("Ingen internetforbindelse"));
 
-        // On WiFi the backend probe decides: without the backend the QR code is not enlarged.
+        // On WiFi the backend probe decides: with the backend the page stays, without it the notice shows.
         var code = MainPage.FindByName<DraggableBarcodeControl>("DraggableBarcode");
+        var notice = MainPage.FindByName<Grid>("InfoNoConnection");
         try
         {
+            mark = Mark;
+            Do("network local wifi");
+            WaitFor("backend: GET /", mark);
+            WaitFor("web: loads", mark);
+            WaitUntil(() => !notice.IsVisible);
             Do("backend down", "network local wifi");
-            WaitUntil(() => !code.IsNetworkAvailable);
+            WaitUntil(() => !code.IsNetworkAvailable && notice.IsVisible);
         }
         finally
         {
             Do("backend up", "network internet wifi");
         }
-        WaitUntil(() => code.IsNetworkAvailable);
+        WaitUntil(() => code.IsNetworkAvailable && !notice.IsVisible);
     }
 
     [Fact]

@@ -69,7 +69,7 @@ namespace Flex.Apps.Controls
                 // Nothing to show at full size with no code, so any enlarged view is shrunk back.
                 if (string.IsNullOrEmpty(newVal))
                 {
-                    _instance?.HideQRFullScreen();
+                    control.HideQRFullScreen();
                 }
                 Managers.AppSettings.QRCode = newVal;
                 control.UpdateQRView(newVal);
@@ -106,8 +106,7 @@ namespace Flex.Apps.Controls
 
         public DraggableBarcodeControl()
         {
-            // The static field lets the static change handler reach the most recently created
-            // control.
+            // The static field keeps the most recently created control.
             _instance = this;
             _smallBarcode = new BarcodeGeneratorView
             {
@@ -381,7 +380,7 @@ namespace Flex.Apps.Controls
                 }
                 else
                 {
-                    TranslationX = viewWidth - -QRCodeViewOffset;
+                    TranslationX = viewWidth - Width - QRCodeViewOffset;
                 }
             }
 
@@ -392,7 +391,7 @@ namespace Flex.Apps.Controls
             }
             else if (TranslationX + boundsx + Width > viewWidth)
             {
-                TranslationX = viewWidth - Width / 4;
+                TranslationX = viewWidth - Width - QRCodeViewOffset;
             }
 
             // Adjust for vertical bounds

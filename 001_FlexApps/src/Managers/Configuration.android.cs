@@ -29,11 +29,15 @@ namespace Flex.Apps.Managers
 			{
 				var url = AppSettings.WebViewCurrentUrl;
 					
-				// Dropping the earlier query stops "?v=" from repeating when the version is
+				// Dropping the earlier version part stops "v=" from repeating when the version is
 				// appended again below.
 				if(url.Contains("?v="))
 				{
 					baseUrl = url.Split("?v=")[0];
+				}
+				else if(url.Contains("&v="))
+				{
+					baseUrl = url.Split("&v=")[0];
 				}
 				else
 				{
@@ -43,7 +47,7 @@ namespace Flex.Apps.Managers
 
 			// For example, version 2.3 build 45 gives "?v=2.345", a different query on each
 			// release.
-			var urlToLoad = baseUrl + "?v=" + Package.GetVersionAndBuild();
+			var urlToLoad = baseUrl + (baseUrl.Contains('?') ? "&v=" : "?v=") + Package.GetVersionAndBuild();
 
 			var sessionId = AppSettings.WebViewCurrentSessionId;
 			if (!string.IsNullOrEmpty(sessionId))

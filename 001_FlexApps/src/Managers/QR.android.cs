@@ -27,7 +27,7 @@ namespace Flex.Apps.Managers
 		internal static async Task<bool> OpenUrl(string urlToLoad)
 		{
 			// Only QR host links are handled; false lets the caller handle any other URL.
-			if (!urlToLoad.Contains("://qr.zenviria.example/", StringComparison.CurrentCultureIgnoreCase))
+			if (!Uri.TryCreate(urlToLoad, UriKind.Absolute, out var uri) || !uri.Host.Equals("qr.zenviria.example", StringComparison.OrdinalIgnoreCase))
 			{
 				return false;
 			}

@@ -41,7 +41,10 @@ namespace Flex.Apps.Managers
 
 				await RegisterUserForPush(forceRegister);
 			}
-			catch (Exception) { }
+			catch (Exception exception)
+			{
+				Logging.Log.Write(Logging.Log.Level.Error, exception, "RegisterNotificationLogic");
+			}
 		}
 
 		/// <summary>

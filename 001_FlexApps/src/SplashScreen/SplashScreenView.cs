@@ -89,9 +89,9 @@ namespace Flex.Apps.SplashScreen
 						}
 					}
 
-					// The flag is cleared once the fade is queued, not when it ends, so a later
-					// call can queue another fade on the same view.
-					_isAnimating = false;
+					// With a fade queued, the flag is cleared when it ends (OnAnimationEnd).
+					if (overlayView == null)
+						_isAnimating = false;
 
 					return;
 				});

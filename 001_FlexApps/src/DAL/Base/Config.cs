@@ -81,7 +81,7 @@ namespace Flex.Apps.DAL.Base
 
         public void SwitchServer()
         {
-                BaseServerId = 1;
+                BaseServerId = (ushort)(BaseServerIdLastRequest == 1 ? 2 : 1);
         }
 
         public ushort BaseServerIdLastRequest = 0;

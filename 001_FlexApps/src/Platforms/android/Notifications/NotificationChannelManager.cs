@@ -62,9 +62,9 @@ namespace Flex.Apps.Platforms.android.Notifications
         public Android.Net.Uri? GetSoundUri(string? soundFileName)
         {
             //Android lower case the file names: https://learn.microsoft.com/da-dk/xamarin/xamarin-forms/app-fundamentals/custom-renderer/images
-            soundFileName = soundFileName?.Replace(".wav", string.Empty).ToLower();
+            soundFileName = (soundFileName ?? string.Empty).Replace(".wav", string.Empty).ToLower();
 
-            // GetIdentifier returns 0 when the raw resource is missing, and that includes a null
+            // GetIdentifier returns 0 when the raw resource is missing, and that includes an empty
             // or unmatched file name.
             int? resourceId = _context.Resources?.GetIdentifier(soundFileName, "raw", _context.ApplicationContext?.PackageName);
 
