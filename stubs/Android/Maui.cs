@@ -158,7 +158,12 @@ namespace Microsoft.Maui
 	{
 		// Its size or visibility changed: Android lays the screen out again before the next frame.
 		[nameof(IView.InvalidateMeasure)] = (_, view, _) => AndroidDevice.Main.Post(() =>
-			((view as Controls.VisualElement)?.Window?.Page as IView)?.Arrange(new Graphics.Rect(0, 0, 412, 915)))
+			{
+				if ((view as Controls.VisualElement)?.Window?.Page is IView page)
+				{
+					page.Arrange(page.Frame);
+				}
+			})
 	})
 	{
 		protected override Android.Views.View CreatePlatformView() => new(Android.App.Application.Context);
